@@ -208,6 +208,14 @@ namespace NanoZoomer.NZLib
                     instance.InnerCover.Height = 0;
                 }
 
+                // 読込後は、円弧を算出する Path の幅（Size へのバインド）を先に反映してから描き直す（読込前は usercontrol_Loaded が描く）
+                if (instance.IsLoaded)
+                {
+                    instance.frontCircle.GetBindingExpression(WidthProperty).UpdateTarget();
+                    instance.backCircle.GetBindingExpression(WidthProperty).UpdateTarget();
+                    SetProgressData(ref instance.frontCircle, instance.ProgressRate, true);
+                    SetProgressData(ref instance.backCircle, instance.ProgressRate, false);
+                }
             }
         }
 
@@ -242,6 +250,10 @@ namespace NanoZoomer.NZLib
 
                 instance.frontCircle.StrokeThickness = value;
                 instance.backCircle.StrokeThickness = value;
+
+                // 円弧は線幅から開始点・半径・終点を算出するので描き直す
+                SetProgressData(ref instance.frontCircle, instance.ProgressRate, true);
+                SetProgressData(ref instance.backCircle, instance.ProgressRate, false);
 
                 instance.OuterBase.Width = instance.Size;
                 instance.OuterBase.Height = instance.Size;
@@ -373,9 +385,9 @@ namespace NanoZoomer.NZLib
                 {
                     //停止
                     (instance.Resources["busyAnimation"] as System.Windows.Media.Animation.Storyboard).Stop();
-                    //枠線表示
-                    instance.OuterBase.Visibility = Visibility.Visible;
-                    instance.OuterCover.Visibility = Visibility.Visible;
+                    //枠線表示を枠線表示の有無（IsBorder）に戻す
+                    instance.OuterBase.Visibility = instance.IsBorder;
+                    instance.OuterCover.Visibility = instance.IsBorder;
 
                     // 赤丸緑色隠しを元に戻す
                     instance.InnerBase.Width -= instance.Thick;
