@@ -69,56 +69,56 @@ namespace NanoZoomer.NZLib
                 return;
             }
 
-            DependencyObject d0 = frame.Content as DependencyObject;
-            if (d0 == null)
+            DependencyObject content = frame.Content as DependencyObject;
+            if (content == null)
             {
                 return;
             }
 
             Regex reg = new Regex(@"#..FFFFFF");
-            ViewHelper.ProcAllChild(d0, (DependencyObject obj) =>
+            ViewHelper.ProcAllChild(content, (DependencyObject obj) =>
             {
-                Shape d1 = obj as Shape;
-                if (d1 != null)
+                Shape shape = obj as Shape;
+                if (shape != null)
                 {
-                    if (d1.Stroke != null && reg.IsMatch(d1.Stroke.ToString()))
+                    if (shape.Stroke != null && reg.IsMatch(shape.Stroke.ToString()))
                     {
-                        if (d1.Stroke is SolidColorBrush)
+                        if (shape.Stroke is SolidColorBrush)
                         {
-                            byte a = ((SolidColorBrush)d1.Stroke).Color.A;
+                            byte a = ((SolidColorBrush)shape.Stroke).Color.A;
                             if (a != 0xFF)
                             {
-                                SolidColorBrush baseclor = Application.Current.FindResource("Foreground") as SolidColorBrush;
-                                d1.Stroke = new SolidColorBrush(Color.FromArgb(a, baseclor.Color.R, baseclor.Color.G, baseclor.Color.B));
+                                SolidColorBrush baseBrush = Application.Current.FindResource("Foreground") as SolidColorBrush;
+                                shape.Stroke = new SolidColorBrush(Color.FromArgb(a, baseBrush.Color.R, baseBrush.Color.G, baseBrush.Color.B));
                             }
                             else
                             {
-                                d1.Stroke = Application.Current.FindResource("Foreground") as Brush;
+                                shape.Stroke = Application.Current.FindResource("Foreground") as Brush;
                             }
                         }
                         else
                         {
-                            d1.Stroke = Application.Current.FindResource("Foreground") as Brush;
+                            shape.Stroke = Application.Current.FindResource("Foreground") as Brush;
                         }
                     }
-                    if (d1.Fill != null && reg.IsMatch(d1.Fill.ToString()))
+                    if (shape.Fill != null && reg.IsMatch(shape.Fill.ToString()))
                     {
-                        if (d1.Fill is SolidColorBrush)
+                        if (shape.Fill is SolidColorBrush)
                         {
-                            byte a = ((SolidColorBrush)d1.Fill).Color.A;
+                            byte a = ((SolidColorBrush)shape.Fill).Color.A;
                             if (a != 0xFF)
                             {
-                                SolidColorBrush baseclor = Application.Current.FindResource("Foreground") as SolidColorBrush;
-                                d1.Fill = new SolidColorBrush(Color.FromArgb(a, baseclor.Color.R, baseclor.Color.G, baseclor.Color.B));
+                                SolidColorBrush baseBrush = Application.Current.FindResource("Foreground") as SolidColorBrush;
+                                shape.Fill = new SolidColorBrush(Color.FromArgb(a, baseBrush.Color.R, baseBrush.Color.G, baseBrush.Color.B));
                             }
                             else
                             {
-                                d1.Fill = Application.Current.FindResource("Foreground") as Brush;
+                                shape.Fill = Application.Current.FindResource("Foreground") as Brush;
                             }
                         }
                         else
                         {
-                            d1.Fill = Application.Current.FindResource("Foreground") as Brush;
+                            shape.Fill = Application.Current.FindResource("Foreground") as Brush;
                         }
                     }
 
