@@ -330,10 +330,8 @@ namespace NanoZoomer.NZLib
 
         private void usercontrol_Loaded(object sender, RoutedEventArgs e)
         {
-            int value = Convert.ToInt32(ProgressRate);
-
-            SetProgressData(ref frontCircle, value, true);
-            SetProgressData(ref backCircle, value, false);
+            SetProgressData(ref frontCircle, ProgressRate, true);
+            SetProgressData(ref backCircle, ProgressRate, false);
         }
 
 
@@ -446,7 +444,7 @@ namespace NanoZoomer.NZLib
         /// <returns></returns>
         private static double CalcAngle(double value)
         {
-            double angle = Math.Floor(value) * (360.0 / 100.0);
+            double angle = Math.Floor(value) * (ROUND_ANGLE / 100.0);
 
             // 角度は0～360°の間になければならない
             // NOTE 正確な0°、360°で指定すると、ArcSegmentが正常に描画されないので微調整
